@@ -1,0 +1,66 @@
+using Application.Interfaces;
+using Application.Managers;
+using Application.Models;
+using Application.Services;
+using Domain.Common;
+using FluentValidation;
+using FluentValidation.AspNetCore;
+using Infrastructure.Handlers;
+using Infrastructure.Repositories;
+using Microsoft.AspNetCore.Mvc;
+using Serilog;
+using System.Text.Json.Serialization;
+
+var builder = WebApplication.CreateBuilder(args);
+builder.Services.AddControllers().AddJsonOptions(options =>
+{
+    options.JsonSerializerOptions.Converters.Add(new JsonStringEnumConverter());
+});
+builder.Services.AddEndpointsApiExplorer();
+builder.Services.AddSwaggerGen();
+
+builder.Host.UseSerilog((context, configuration)
+    => configuration.ReadFrom.Configuration(context.Configuration));
+
+builder.Services.AddFluentValidationAutoValidation();
+builder.Services.AddFluentValidationClientsideAdapters();
+builder.Services.AddValidatorsFromAssemblyContaining<ValidReportValidator>();
+
+builder.Services.AddCors(p => p.AddPolicy("corsapp", builder =>
+{
+    builder.WithOrigins("*").AllowAnyMethod().AllowAnyHeader();
+}));
+
+builder.Services.AddTransient<MonitorManager>();
+builder.Services.AddTransient<IMonitorService, MonitorService>();
+builder.Services.AddTransient<IPerformanceService, PerformanceService>();
+builder.Services.AddTransient<INotificationService, NotificationService>();
+builder.Services.AddTransient<ICollectorService, CollectorService>();
+builder.Services.AddTransient<ITestService, TestService>();
+
+builder.Services.AddTransient<IDateTimeRuleCalculator, DateTimeRuleCalculator>();
+
+builder.Services.AddTransient<IMonitorRepository, MonitorRepository>();
+builder.Services.AddTransient<IPerformanceRepository, PerformanceRepository>();
+builder.Services.AddTransient<INotificationRepository, NotificationRepository>();
+builder.Services.AddTransient<ICollectorRepository, CollectorRepository>();
+builder.Services.AddSingleton(new DbContextFactory(builder.Configuration.GetConnectionString("Internal"), "Internal"));
+
+builder.Services.AddTransient<IFileHandler, FileHandler>();
+
+var app = builder.Build();
+app.UseSwagger();
+
+app.UseSwaggerUI();
+
+app.UseSerilogRequestLogging();
+
+app.UseHttpsRedirection();
+
+app.UseCors("corsapp");
+
+app.UseAuthorization();
+
+app.MapControllers();
+
+app.Run();

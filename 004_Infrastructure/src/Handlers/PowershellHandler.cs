@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Management.Automation;
+using Application.Interfaces;
+using Microsoft.Extensions.Logging;
+
+namespace Infrastructure.Handlers;
+public class PowershellHandler : IPowershellHandler
+{
+    private readonly ILogger<PowershellHandler> _logger;
+
+    public PowershellHandler(ILogger<PowershellHandler> logger)
+    {
+        _logger = logger;
+    }
+
+    public string Fetch(Dictionary<string, string> args)
+    {
+        var result = string.Empty;
+
+        if (!File.Exists(args["File"]))
+            return result;
+
+        using (var ps = PowerShell.Create())
+        {
+            ps.AddCommand("Set-ExecutionPolicy")
+                .AddParameter("ExecutionPolicy", "Bypass")
+                .AddParameter("Scope", "Process")
+                .AddParameter("Force");
+
+            var script = File.ReadAllText(args["File"]);
+
+            foreach (var arg in args)
+                script = script.Replace("{{" + arg.Key + "}}", arg.Value);
+
+            _logger.LogTrace(script);
+
+            ps.AddScript(script);
+            result = ps.Invoke()[0].ToString();
+        }
+        return result;
+    }
+}
