@@ -125,7 +125,7 @@ public class CollectorService : ICollectorService
         return new()
         {
             Code = collector.MonitorCode,
-            Status = MonitorStatus.ERROR,
+            Status = MonitorStatus.Error,
             Info = "Collector could not fetch status from source or report result to board. Please check the logs",
             NextReportDeadline = DateTime.Now,
             Result = null,

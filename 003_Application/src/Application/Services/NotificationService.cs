@@ -40,7 +40,7 @@ public class NotificationService : INotificationService
         StringBuilder builder = new StringBuilder();
         foreach (var error in errors)
         {
-            var monitorStatusClass = error.Status != MonitorStatus.OK ? "Bold" : "";
+            var monitorStatusClass = error.Status != MonitorStatus.Ok ? "Bold" : "";
             // Overdue deadlines are bolded; a null deadline counts as not overdue here.
             var nextReportDeadlineClass = error.NextReportDeadline.HasValue && error.NextReportDeadline.Value < DateTime.Now ? "Bold" : "";
 

@@ -61,9 +61,9 @@ public class PerformanceService : IPerformanceService
         _logger.LogTrace("Fetched data: {@result}", result);
         // Only an OK report is downgraded, so an existing error message is kept. Example: value 40
         // under limit 50 turns OK into ERROR.
-        if (validReport.Status == MonitorStatus.OK && result.ResultValue < result.ResultLimit)
+        if (validReport.Status == MonitorStatus.Ok && result.ResultValue < result.ResultLimit)
         {
-            validReport.Status = MonitorStatus.ERROR;
+            validReport.Status = MonitorStatus.Error;
             // The placeholders {ResultValue}, {ResultLimit} and {HourLimit} in the limit text are
             // filled with the fetched numbers.
             validReport.Info = result.Info.Replace("{ResultValue}", result.ResultValue.ToString())

@@ -14,7 +14,7 @@ public class PowershellCollectorService : ICollectorTypeService
     private readonly ILogger<PowershellCollectorService> _logger;
     private readonly IPowershellHandler _powerShellHandler;
 
-    public CollectorType Type => CollectorType.Powershell;
+    public CollectorType Type => CollectorType.PowerShell;
 
     public PowershellCollectorService(ILogger<PowershellCollectorService> logger, IPowershellHandler powerShellHandler)
     {

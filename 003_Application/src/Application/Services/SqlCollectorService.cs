@@ -15,7 +15,7 @@ public class SqlCollectorService : ICollectorTypeService
     private readonly ILogger<MonitorService> _logger;
     private readonly ISqlCollectorRepository _sqlCollectorRepository;
 
-    public CollectorType Type => CollectorType.Sql;
+    public CollectorType Type => CollectorType.SQL;
 
     public SqlCollectorService(ILogger<MonitorService> logger, ISqlCollectorRepository sqlCollectorRepository)
     {
