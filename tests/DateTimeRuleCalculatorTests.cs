@@ -25,6 +25,7 @@ public class DateTimeRuleCalculatorTests
     [InlineData("2026-12-14 10:00", "D10T08:00", "2027-01-10 08:00")]
     [InlineData("2026-04-05 10:00", "D31", "2026-05-31 00:00")]
     [InlineData("2026-12-14 10:00", "D32T18:00", "2026-12-31 18:00")]
+    [InlineData("2026-12-31 20:00", "D32T18:00", "2027-01-31 18:00")]
     public void DayOfMonth_IsThisOrALaterMonth(string now, string rule, string expected)
         => Assert.Equal(DateTime.Parse(expected), Next(now, rule));
 

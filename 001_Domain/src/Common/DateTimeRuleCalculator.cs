@@ -291,11 +291,13 @@ namespace Domain.Common
 
         private DateTime GetNextDateInMonth(DateTime currentDate, int date, TimeSpan timeToAdd)
         {
-            // D32 means the last day of the current month, even if that moment is already past.
+            // D32 means the last day of the current month, or of the next month once that moment
+            // has passed.
             if (date == 32)
             {
-                return new DateTime(currentDate.Year, currentDate.Month,
+                var lastDay = new DateTime(currentDate.Year, currentDate.Month,
                     DateTime.DaysInMonth(currentDate.Year, currentDate.Month)).Add(timeToAdd);
+                return lastDay >= currentDate ? lastDay : GetNextDateInMonth(currentDate.Date.AddDays(1), date, timeToAdd);
             }
 
             var nextDate = currentDate.AddDays(-1);
