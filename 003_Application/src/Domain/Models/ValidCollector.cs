@@ -11,5 +11,5 @@ public class ValidCollector
     public string intervall { get; set; }
     public DateTime NextFetch { get; set; }
     public string NextReportDeadlineDelay { get; set; }
-    public string LastKeyValue { get; set; }
+    public string? LastKeyValue { get; set; }
 }
