@@ -1,3 +1,4 @@
+using API;
 using Application.Interfaces;
 using Application.Managers;
 using Application.Models;
@@ -32,11 +33,14 @@ builder.Services.AddCors(p => p.AddPolicy("corsapp", builder =>
 }));
 
 builder.Services.AddTransient<MonitorManager>();
+builder.Services.AddTransient<CollectorManager>();
 builder.Services.AddTransient<IMonitorService, MonitorService>();
 builder.Services.AddTransient<IPerformanceService, PerformanceService>();
 builder.Services.AddTransient<INotificationService, NotificationService>();
 builder.Services.AddTransient<ICollectorService, CollectorService>();
 builder.Services.AddTransient<ITestService, TestService>();
+builder.Services.AddTransient<ICollectorTypeService, SqlCollectorService>();
+builder.Services.AddTransient<ICollectorTypeService, PowershellCollectorService>();
 
 builder.Services.AddTransient<IDateTimeRuleCalculator, DateTimeRuleCalculator>();
 
@@ -44,9 +48,14 @@ builder.Services.AddTransient<IMonitorRepository, MonitorRepository>();
 builder.Services.AddTransient<IPerformanceRepository, PerformanceRepository>();
 builder.Services.AddTransient<INotificationRepository, NotificationRepository>();
 builder.Services.AddTransient<ICollectorRepository, CollectorRepository>();
-builder.Services.AddSingleton(new DbContextFactory(builder.Configuration.GetConnectionString("Internal"), "Internal"));
+builder.Services.AddTransient<ISqlCollectorRepository, SqlCollectorRepository>();
+foreach (var connectionString in builder.Configuration.GetSection("ConnectionStrings").GetChildren())
+    builder.Services.AddSingleton(new DbContextFactory(connectionString.Value, connectionString.Key));
 
 builder.Services.AddTransient<IFileHandler, FileHandler>();
+builder.Services.AddTransient<IPowershellHandler, PowershellHandler>();
+
+builder.Services.AddHostedService<Scheduler>();
 
 var app = builder.Build();
 app.UseSwagger();

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Management.Automation;
@@ -23,10 +24,11 @@ public class PowershellHandler : IPowershellHandler
 
         using (var ps = PowerShell.Create())
         {
-            ps.AddCommand("Set-ExecutionPolicy")
-                .AddParameter("ExecutionPolicy", "Bypass")
-                .AddParameter("Scope", "Process")
-                .AddParameter("Force");
+            if (OperatingSystem.IsWindows())
+                ps.AddCommand("Set-ExecutionPolicy")
+                    .AddParameter("ExecutionPolicy", "Bypass")
+                    .AddParameter("Scope", "Process")
+                    .AddParameter("Force");
 
             var script = File.ReadAllText(args["File"]);
 

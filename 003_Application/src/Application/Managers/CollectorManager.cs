@@ -58,7 +58,7 @@ public class CollectorManager
             if (_collectorService.IsReportOld(result, collector))
             {
                 _logger.LogTrace("Report is old for {@collector}", collector);
-                _collectorService.UpdateNextFetch(collector, nextFetchDate, result.LastKeyValue!);
+                _collectorService.UpdateNextFetch(collector, nextFetchDate, result.LastKeyValue!).Wait();
                 continue;
             }
 
@@ -72,7 +72,7 @@ public class CollectorManager
             }
 
             _logger.LogTrace("Reported to monitor for {@collector}", collector);
-            _collectorService.UpdateNextFetch(collector, nextFetchDate, result.LastKeyValue!);
+            _collectorService.UpdateNextFetch(collector, nextFetchDate, result.LastKeyValue!).Wait();
         }
     }
 
@@ -92,7 +92,7 @@ public class CollectorManager
     /// </summary>
     public void ReportFailed(CollectorForCollect collector)
     {
-        _collectorService.UpdateFailed(collector);
+        _collectorService.UpdateFailed(collector).Wait();
         var error = _collectorService.PopReportFailed(collector);
 
         if (collector.FailedCount == 10)
