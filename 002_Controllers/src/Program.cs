@@ -34,6 +34,7 @@ builder.Services.AddCors(p => p.AddPolicy("corsapp", builder =>
 
 builder.Services.AddTransient<MonitorManager>();
 builder.Services.AddTransient<CollectorManager>();
+builder.Services.AddTransient<NotificationManager>();
 builder.Services.AddTransient<IMonitorService, MonitorService>();
 builder.Services.AddTransient<IPerformanceService, PerformanceService>();
 builder.Services.AddTransient<INotificationService, NotificationService>();
@@ -54,6 +55,8 @@ foreach (var connectionString in builder.Configuration.GetSection("ConnectionStr
 
 builder.Services.AddTransient<IFileHandler, FileHandler>();
 builder.Services.AddTransient<IPowershellHandler, PowershellHandler>();
+builder.Services.AddTransient<IMailHandler, MailHandler>();
+builder.Services.AddSingleton(builder.Configuration.GetSection("Smtp").Get<SmtpConfig>()!);
 
 builder.Services.AddHostedService<Scheduler>();
 

@@ -51,11 +51,11 @@ public class NotificationManager
         else
         {
             // Save a "hey I'm still here" note (so other services don't fail when they cannot reach me)
-            _notificationRepository.Save("Checked", "", DateTime.Now);
+            _notificationRepository.Save("Checked", "", DateTime.Now).Wait();
         }
         
         // Clear old, resolved errors
-        _monitorRepository.ClearOldErrors();
+        _monitorRepository.ClearOldErrors().Wait();
     }
 
 
@@ -74,17 +74,17 @@ public class NotificationManager
             if (!_mailHandler.SendMail(_smtpConfig.AddressesToNotify, subject, body)) return;
             
             // Save that I've notified
-            _notificationRepository.Save("Reported", $"Reported {errors.Count()} monitors", DateTime.Now);
+            _notificationRepository.Save("Reported", $"Reported {errors.Count()} monitors", DateTime.Now).Wait();
 
             // Save that each error has been reported
-            _monitorRepository.SaveNewErrors(errors.Select(x => x.Id).ToArray());
+            _monitorRepository.SaveNewErrors(errors.Select(x => x.Id).ToArray()).Wait();
         }
         catch (Exception)
         {
             _logger.LogError("Couldn't send report");
             
             // Save that reporting failed
-            _notificationRepository.Save("Error", "Couldn't send report", DateTime.Now);
+            _notificationRepository.Save("Error", "Couldn't send report", DateTime.Now).Wait();
         }
     }
 }
