@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 using Domain.Models;
 using Xunit;
 
@@ -10,7 +9,6 @@ namespace Tests;
 [Collection("Api")]
 public class ApiTests
 {
-    private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { Converters = { new JsonStringEnumConverter() } };
     private readonly ApiFixture _api;
     private readonly HttpClient _client;
 
@@ -20,7 +18,7 @@ public class ApiTests
         _client = api.CreateClient();
     }
 
-    private T Get<T>(string url) => _client.GetFromJsonAsync<T>(url, Json).Result!;
+    private T Get<T>(string url) => _client.GetFromJsonAsync<T>(url, ApiFixture.Json).Result!;
 
     private static string NewCode() => "M" + Guid.NewGuid().ToString("N")[..12];
 

@@ -1,6 +1,5 @@
 using System.Net.Http.Json;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 using Application.Managers;
 using Domain.Models;
 using Microsoft.Extensions.DependencyInjection;
@@ -11,7 +10,6 @@ namespace Tests;
 [Collection("Api")]
 public class CollectionTests
 {
-    private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { Converters = { new JsonStringEnumConverter() } };
     private readonly ApiFixture _api;
     private readonly HttpClient _client;
 
@@ -39,11 +37,11 @@ public class CollectionTests
         return (monitorId, _client.PostAsJsonAsync("/Collector", collector).Result.Content.ReadFromJsonAsync<int>().Result);
     }
 
-    private Monitor MonitorOf(int id) => _client.GetFromJsonAsync<Monitor[]>("/Monitor", Json).Result!.Single(m => m.Id == id);
+    private Monitor MonitorOf(int id) => _client.GetFromJsonAsync<Monitor[]>("/Monitor", ApiFixture.Json).Result!.Single(m => m.Id == id);
 
-    private Collector CollectorOf(int monitorId) => _client.GetFromJsonAsync<Collector[]>($"/Collector?monitorId={monitorId}", Json).Result!.Single();
+    private Collector CollectorOf(int monitorId) => _client.GetFromJsonAsync<Collector[]>($"/Collector?monitorId={monitorId}", ApiFixture.Json).Result!.Single();
 
-    private int HistoryCount(int monitorId) => _client.GetFromJsonAsync<MonitorHistory[]>($"/Monitor/GetHistory/{monitorId}", Json).Result!.Length;
+    private int HistoryCount(int monitorId) => _client.GetFromJsonAsync<MonitorHistory[]>($"/Monitor/GetHistory/{monitorId}", ApiFixture.Json).Result!.Length;
 
     [Fact]
     public void SqlCollector_ReportsItsResult_AndAnOldKeyOnlyMovesTheSchedule()
