@@ -50,7 +50,7 @@ public class TdsServer
                 {
                     case 0x12: WritePreLogin(reply); break;
                     case 0x10: WriteLoginAck(reply); break;
-                    case 0x01: WriteResults(reply, false, () => _engine.Run(Encoding.Unicode.GetString(message, SkipHeaders(message), message.Length - SkipHeaders(message)), new())); break;
+                    case 0x01: WriteResults(reply, false, () => _engine.Run(Encoding.Unicode.GetString(SkipHeaders(message)), new())); break;
                     case 0x03: WriteResults(reply, true, () => CallProcedure(message)); break;
                     default: WriteDone(reply, 0xFD, 0, 0); break;
                 }
@@ -94,7 +94,7 @@ public class TdsServer
         }
     }
 
-    private static int SkipHeaders(byte[] message) => BitConverter.ToInt32(message, 0);
+    private static byte[] SkipHeaders(byte[] message) => message[BitConverter.ToInt32(message, 0)..];
 
     private static void WritePreLogin(BinaryWriter w)
     {
@@ -145,7 +145,7 @@ public class TdsServer
 
     private List<ResultSet> CallProcedure(byte[] message)
     {
-        var r = new BinaryReader(new MemoryStream(message, SkipHeaders(message), message.Length - SkipHeaders(message)));
+        var r = new BinaryReader(new MemoryStream(SkipHeaders(message)));
         var nameLength = r.ReadUInt16();
         var name = nameLength == 0xFFFF ? r.ReadUInt16().ToString() : Encoding.Unicode.GetString(r.ReadBytes(nameLength * 2));
         r.ReadUInt16();
@@ -230,8 +230,7 @@ public class TdsServer
                 var positive = r.ReadByte() == 1;
                 var magnitude = r.ReadBytes(length - 1);
                 Array.Resize(ref magnitude, 16);
-                var value = new decimal(BitConverter.ToInt32(magnitude, 0), BitConverter.ToInt32(magnitude, 4), BitConverter.ToInt32(magnitude, 8), !positive, info.Scale);
-                return value;
+                return new decimal(BitConverter.ToInt32(magnitude, 0), BitConverter.ToInt32(magnitude, 4), BitConverter.ToInt32(magnitude, 8), !positive, info.Scale);
         }
     }
 
