@@ -42,6 +42,7 @@ public class SqliteEngine
         return Regex.Replace(sql, @"\bSCOPE_IDENTITY\s*\(\s*\)", "last_insert_rowid()", RegexOptions.IgnoreCase);
     }
 
+    /// <summary>The parameters are bound by name, ignoring case as the dictionary's comparer does.</summary>
     public List<ResultSet> CallProcedure(string name, Dictionary<string, object?> parameters)
     {
         name = name.Split('.').Last().Trim('[', ']');
@@ -54,7 +55,7 @@ public class SqliteEngine
         {
             var table = "tvp_" + declared.Groups[1].Value;
             Run($"DROP TABLE IF EXISTS temp.{table}; CREATE TEMP TABLE {table} ({_tableTypes[declared.Groups[2].Value]})", parameters);
-            var value = parameters.FirstOrDefault(p => p.Key.Equals(declared.Groups[1].Value, StringComparison.OrdinalIgnoreCase)).Value as TableValue;
+            var value = parameters.GetValueOrDefault(declared.Groups[1].Value) as TableValue;
             foreach (var row in value?.Rows ?? new())
             {
                 var values = Enumerable.Range(0, row.Length).ToDictionary(i => "v" + i, i => row[i]);
@@ -71,7 +72,7 @@ public class SqliteEngine
         command.CommandText = sql;
         foreach (var name in Regex.Matches(sql, @"@(\w+)").Select(m => m.Groups[1].Value).Distinct())
         {
-            var value = parameters.FirstOrDefault(p => p.Key.Equals(name, StringComparison.OrdinalIgnoreCase)).Value;
+            var value = parameters.GetValueOrDefault(name);
             command.Parameters.AddWithValue("@" + name, value switch
             {
                 null => DBNull.Value,
