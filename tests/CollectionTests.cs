@@ -32,7 +32,7 @@ public class CollectionTests
         var file = Path.Combine(Path.GetTempPath(), code + extension);
         if (content is not null)
             File.WriteAllText(file, content);
-        var fetchingArgs = JsonSerializer.Serialize(new Dictionary<string, string> { ["Connstring"] = "Internal", ["File"] = file });
+        var fetchingArgs = JsonSerializer.Serialize(new Dictionary<string, string> { ["Connstring"] = "Internal", ["File"] = file, ["Owner"] = "O'Brien" });
         var collector = new { monitorId, fetchingType = type, fetchingArgs, intervall = "+T0:01", nextFetch, nextReportDeadlineDelay = "+T0:10" };
         return (monitorId, _client.PostAsJsonAsync("/Collector", collector).Result.Content.ReadFromJsonAsync<int>().Result);
     }
@@ -46,12 +46,12 @@ public class CollectionTests
     [Fact]
     public void SqlCollector_ReportsItsResult_AndAnOldKeyOnlyMovesTheSchedule()
     {
-        var query = "SELECT 'Warning' AS Status, 'from {{Connstring}}' AS Info, 80 AS Result, 'k1' AS LastKeyValue";
+        var query = "SELECT 'Warning' AS Status, {{Owner}} AS Info, 80 AS Result, 'k1' AS LastKeyValue";
         var (monitorId, id) = AddCollector("SQL", query, ".sql", DateTime.Now.AddMinutes(-1));
         CollectAll();
 
         var monitor = MonitorOf(monitorId);
-        Assert.Equal((MonitorStatus.Warning, "from Internal"), (monitor.Status, monitor.Info));
+        Assert.Equal((MonitorStatus.Warning, "O'Brien"), (monitor.Status, monitor.Info));
         Assert.Equal(1, HistoryCount(monitorId));
         var collector = CollectorOf(monitorId);
         Assert.InRange(collector.NextFetch, DateTime.Now.AddSeconds(30), DateTime.Now.AddMinutes(1));
@@ -67,12 +67,13 @@ public class CollectionTests
     [Fact]
     public void PowershellCollector_ReportsWhatTheScriptPrints()
     {
-        var (monitorId, _) = AddCollector("PowerShell", "$status = 1\n\"{\"\"Status\"\":$status,\"\"Info\"\":\"\"from {{File}}\"\"}\"", ".ps1", DateTime.Now.AddMinutes(-1));
+        var (monitorId, _) = AddCollector("PowerShell", "$status = 1\n@{ Status = $status; Info = \"from {{File}} by \" + {{Owner}} } | ConvertTo-Json", ".ps1", DateTime.Now.AddMinutes(-1));
         CollectAll();
 
         var monitor = MonitorOf(monitorId);
         Assert.Equal(MonitorStatus.Warning, monitor.Status);
         Assert.StartsWith("from /", monitor.Info);
+        Assert.EndsWith(" by O'Brien", monitor.Info);
     }
 
     [Fact]

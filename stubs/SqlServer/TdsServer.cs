@@ -1,5 +1,5 @@
 // Part of the SQL Server stand-in (a stub): the TDS 7.4 messages that SqlClient sends and expects
-// for a login without encryption, SQL batches and RPC calls of stored procedures.
+// for a login without encryption, SQL batches and RPC calls of stored procedures and of sp_executesql.
 using System.Buffers.Binary;
 using System.Globalization;
 using System.Net;
@@ -150,13 +150,16 @@ public class TdsServer
         var name = nameLength == 0xFFFF ? r.ReadUInt16().ToString() : Encoding.Unicode.GetString(r.ReadBytes(nameLength * 2));
         r.ReadUInt16();
         var parameters = new Dictionary<string, object?>(StringComparer.OrdinalIgnoreCase);
+        string? statement = null;
         while (r.BaseStream.Position < r.BaseStream.Length)
         {
             var parameter = ReadBVarChar(r).TrimStart('@');
             r.ReadByte();
             parameters[parameter] = ReadValue(r, ReadTypeInfo(r));
+            statement ??= parameters[parameter] as string;
         }
-        return _engine.CallProcedure(name, parameters);
+        // Procedure 10 is sp_executesql: a query with parameters, its text the first parameter.
+        return name == "10" ? _engine.Run(statement!, parameters) : _engine.CallProcedure(name, parameters);
     }
 
     private record TypeInfo(byte Type, int Length, byte Scale, List<TypeInfo>? Columns = null);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Management.Automation;
 using Application.Interfaces;
 using Microsoft.Extensions.Logging;
@@ -32,8 +33,12 @@ public class PowershellHandler : IPowershellHandler
 
             var script = File.ReadAllText(args["File"]);
 
+            // Each placeholder becomes a variable, so a value is never run as script.
             foreach (var arg in args)
-                script = script.Replace("{{" + arg.Key + "}}", arg.Value);
+            {
+                script = script.Replace("{{" + arg.Key + "}}", "$" + arg.Key);
+                ps.Runspace.SessionStateProxy.SetVariable(arg.Key, arg.Value);
+            }
 
             _logger.LogTrace(script);
 

@@ -29,9 +29,9 @@ public abstract class Repository
         return await _context.QueryAsync<T>(sp, parameters, commandType: CommandType.StoredProcedure);
     }
 
-    protected async Task<IEnumerable<T>> LoadData<T>(string query)
+    protected async Task<IEnumerable<T>> LoadData<T>(string query, object parameters = null)
     {
-        return await _context.QueryAsync<T>(query, commandType: CommandType.Text);
+        return await _context.QueryAsync<T>(query, parameters, commandType: CommandType.Text);
     }
 
     public async Task<T> LoadValue<T, U>(string sp, U parameters)

@@ -21,11 +21,12 @@ public class SqlCollectorRepository : Repository, ISqlCollectorRepository
 
         var query = File.ReadAllText(args["File"]);
 
+        // Each placeholder becomes a parameter, so a value is never run as SQL.
         foreach (var arg in args)
-            query = query.Replace("{{" + arg.Key + "}}", arg.Value);
+            query = query.Replace("{{" + arg.Key + "}}", "@" + arg.Key);
 
         _logger.LogTrace(query);
 
-        return LoadData<CollectorResult>(query).Result.FirstOrDefault();
+        return LoadData<CollectorResult>(query, args.ToDictionary(arg => arg.Key, arg => (object)arg.Value)).Result.FirstOrDefault();
     }
 }
