@@ -43,7 +43,7 @@ public class PowershellHandler : IPowershellHandler
             _logger.LogTrace(script);
 
             ps.AddScript(script);
-            result = ps.Invoke()[0].ToString();
+            result = ps.Invoke().FirstOrDefault()?.ToString() ?? result;
         }
         return result;
     }
