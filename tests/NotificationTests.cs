@@ -1,6 +1,8 @@
 using System.Net.Http.Json;
+using Application.Interfaces;
 using Application.Managers;
 using Application.Models;
+using Domain.Models;
 using Microsoft.Extensions.DependencyInjection;
 using netDumbster.smtp;
 using Xunit;
@@ -62,6 +64,15 @@ public class NotificationTests
         CheckForErrors();
         Assert.Equal(2, _api.Smtp.ReceivedEmailCount);
         Assert.Contains($"<td>{code}</td>", MailBodies()[1]);
+    }
+
+    [Fact]
+    public void MonitorWithoutDates_IsListedWithEmptyCells()
+    {
+        using var scope = _api.Services.CreateScope();
+        var monitor = new Monitor(1, "M1", "Title", "Description", MonitorStatus.Error, "new", null, null, null) { Id = 1, Code = "M1", Title = "Title", Description = "Description" };
+        var body = scope.ServiceProvider.GetRequiredService<INotificationService>().FormatNotificationMailBody(new[] { monitor });
+        Assert.Contains("<td>new</td>\n<td></td>\n<td class=''></td>", body.Replace("\r", ""));
     }
 
     [Fact]

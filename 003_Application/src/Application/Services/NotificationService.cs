@@ -50,10 +50,9 @@ public class NotificationService : INotificationService
             // Status is an enum and is written without encoding; text fields are HTML-encoded.
             builder.AppendLine($"<td class='{monitorStatusClass}'>{error.Status}</td>");
             builder.AppendLine($"<td>{WebUtility.HtmlEncode(error.Info)}</td>");
-            // LastReported and NextReportDeadline must be set for every listed monitor, or this
-            // throws.
-            builder.AppendLine($"<td>{error.LastReported!.Value.ToString("yyyy-MM-dd HH:mm:ss")}</td>");
-            builder.AppendLine($"<td class='{nextReportDeadlineClass}'>{error.NextReportDeadline!.Value.ToString("yyyy-MM-dd HH:mm:ss")}</td>");
+            // A LastReported or NextReportDeadline that is not set leaves its cell empty.
+            builder.AppendLine($"<td>{error.LastReported?.ToString("yyyy-MM-dd HH:mm:ss")}</td>");
+            builder.AppendLine($"<td class='{nextReportDeadlineClass}'>{error.NextReportDeadline?.ToString("yyyy-MM-dd HH:mm:ss")}</td>");
             builder.AppendLine("</tr>");
         }
         var rows = builder.ToString();
