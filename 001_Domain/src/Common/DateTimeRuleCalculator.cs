@@ -5,7 +5,7 @@ namespace Domain.Common
     public class DateTimeRuleCalculator : IDateTimeRuleCalculator
     {
         private readonly string _date = @"D\d+";
-        private readonly string _weedAndDay = @"[1-5]W[0-7]";
+        private readonly string _weekAndDay = @"[1-5]W[0-7]";
         private readonly string _time = @"T\d{1,2}:\d{1,2}";
         private readonly string _dayOfWeek = @"^W[1-7]";
         private readonly string _workDay = @"WD";
@@ -21,7 +21,7 @@ namespace Domain.Common
 
             foreach (var rule in rules)
             {
-                var dayOrdinal = Regex.Match(rule, _weedAndDay)?.Value;
+                var dayOrdinal = Regex.Match(rule, _weekAndDay)?.Value;
                 var dateOrdinal = Regex.Match(rule, _date)?.Value;
                 var time = Regex.Match(rule, _time)?.Value;
 
@@ -42,8 +42,8 @@ namespace Domain.Common
                 // Week-ordinal rules take precedence, so a D token in the same rule is ignored.
                 if (!string.IsNullOrWhiteSpace(dayOrdinal))
                 {
-                    var comopnent = dayOrdinal.Split('W').Select(x => { return Convert.ToInt16(x); }).ToArray();
-                    var nextDate = GetNextWeekDay(currentDateTime, comopnent[0], comopnent[1], timeSpan);
+                    var components = dayOrdinal.Split('W').Select(x => { return Convert.ToInt16(x); }).ToArray();
+                    var nextDate = GetNextWeekDay(currentDateTime, components[0], components[1], timeSpan);
                     dateTimes.Add(nextDate);
                     continue;
                 }
@@ -182,20 +182,20 @@ namespace Domain.Common
             return 0;
         }
 
-        private DateTime GetNextWeekDay(DateTime currentDate, int noInMont, int weekDay, TimeSpan timeToAdd)
+        private DateTime GetNextWeekDay(DateTime currentDate, int noInMonth, int weekDay, TimeSpan timeToAdd)
         {
             var maxNoInMonth = 5;
-            if (noInMont > maxNoInMonth)
+            if (noInMonth > maxNoInMonth)
             {
                 throw new Exception($"Number of week can't be higher then {maxNoInMonth}");
             }
 
-            if (noInMont == maxNoInMonth)
+            if (noInMonth == maxNoInMonth)
             {
                 return GetNextLastWeekDayOfMonth(currentDate, weekDay, timeToAdd);
             }
 
-            return GetNextNoWeekDayOfMonth(currentDate, noInMont, weekDay, timeToAdd);
+            return GetNextNoWeekDayOfMonth(currentDate, noInMonth, weekDay, timeToAdd);
         }
 
         private DateTime GetNextLastWeekDayOfMonth(DateTime currentDate, int weekDay, TimeSpan timeToAdd)
@@ -217,7 +217,7 @@ namespace Domain.Common
             return nextDate;
         }
 
-        private DateTime GetNextNoWeekDayOfMonth(DateTime currentDate, int noInMont, int weekDay, TimeSpan timeToAdd)
+        private DateTime GetNextNoWeekDayOfMonth(DateTime currentDate, int noInMonth, int weekDay, TimeSpan timeToAdd)
         {
             var nextDate = currentDate.AddDays(-1);
             var i = 0;
@@ -227,7 +227,7 @@ namespace Domain.Common
                 nextDate = GetFirstOccurrenceOfWeekDayInCurrentMonth(currentDate.AddMonths(i), weekDay, timeToAdd);
                 // The n-th occurrence is the first plus n-1 weeks, which can roll into the next
                 // month for n of 4 when the month has only a few matches.
-                nextDate = nextDate.AddDays(7 * (noInMont - 1));
+                nextDate = nextDate.AddDays(7 * (noInMonth - 1));
                 i++;
             }
 
