@@ -9,10 +9,10 @@ namespace API.Controllers;
 [Consumes("application/json")]
 public class TestController : ControllerBase
 {
-    private readonly ILogger<CollectorController> _logger;
+    private readonly ILogger<TestController> _logger;
     private readonly ITestService _testService;
 
-    public TestController(ILogger<CollectorController> logger,
+    public TestController(ILogger<TestController> logger,
         ITestService testService)
     {
         _logger = logger;

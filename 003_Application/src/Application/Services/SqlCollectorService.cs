@@ -12,12 +12,12 @@ namespace Application.Services;
 /// </summary>
 public class SqlCollectorService : ICollectorTypeService
 {
-    private readonly ILogger<MonitorService> _logger;
+    private readonly ILogger<SqlCollectorService> _logger;
     private readonly ISqlCollectorRepository _sqlCollectorRepository;
 
     public CollectorType Type => CollectorType.SQL;
 
-    public SqlCollectorService(ILogger<MonitorService> logger, ISqlCollectorRepository sqlCollectorRepository)
+    public SqlCollectorService(ILogger<SqlCollectorService> logger, ISqlCollectorRepository sqlCollectorRepository)
     {
         _logger = logger;
         _sqlCollectorRepository = sqlCollectorRepository;

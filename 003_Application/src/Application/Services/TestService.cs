@@ -6,10 +6,10 @@ namespace Application.Services;
 
 public class TestService : ITestService
 {
-    private readonly ILogger<CollectorService> _logger;
+    private readonly ILogger<TestService> _logger;
     private readonly IDateTimeRuleCalculator _dateTimeRuleCalculator;
 
-    public TestService(ILogger<CollectorService> logger, IDateTimeRuleCalculator dateTimeRuleCalculator)
+    public TestService(ILogger<TestService> logger, IDateTimeRuleCalculator dateTimeRuleCalculator)
     {
         _logger = logger;
         _dateTimeRuleCalculator = dateTimeRuleCalculator;
