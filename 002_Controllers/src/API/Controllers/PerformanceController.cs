@@ -21,7 +21,7 @@ public class PerformanceController : ControllerBase
     }
 
     [HttpPost(Name = "CreatePerformance")]
-    public ActionResult Report(ValidPerformance validPerformance)
+    public ActionResult Create(ValidPerformance validPerformance)
     {
         return Ok(_performanceService.AddPerformance(validPerformance).Result);
     }
