@@ -25,7 +25,7 @@ public class MailHandler : IMailHandler
         {
             smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
             smtpClient.UseDefaultCredentials = false;
-            smtpClient.Credentials = (ICredentialsByHost)new NetworkCredential(_smtpConfig.UserName, _smtpConfig.Password);
+            smtpClient.Credentials = new NetworkCredential(_smtpConfig.UserName, _smtpConfig.Password);
 
             var mail = new MailMessage();
             mail.From = new MailAddress(_smtpConfig.Sender, "", Encoding.UTF8);

@@ -97,7 +97,7 @@ public class CollectorManager
 
         if (collector.FailedCount == 10)
         {
-            var result = _monitorService.Report(error).Result;
+            _monitorService.Report(error).Wait();
         }
     }
 }
