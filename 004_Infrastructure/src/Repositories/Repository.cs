@@ -8,9 +8,9 @@ namespace Infrastructure.Repositories;
 
 public abstract class Repository
 {
-    public Repository(IEnumerable<DbContextFactory> dbContextFactorys)
+    public Repository(IEnumerable<DbContextFactory> dbContextFactories)
     {
-        _contexts = dbContextFactorys;
+        _contexts = dbContextFactories;
         SetContext("Internal");
     }
 
